@@ -72,34 +72,39 @@ namespace Verse
         public virtual void ExposeData() { }
     }
 
-    public class TerrainGrid
+    // One value for each cell of a map
+    public class CellGrid<T>
     {
-        internal TerrainDef[] cells;
+        internal T[] cells;
         private readonly Map map;
 
-        public TerrainGrid(Map map)
+        public CellGrid(Map map)
         {
             this.map = map;
-            cells = new TerrainDef[map.Size.x * map.Size.z];
+            cells = new T[map.Size.x * map.Size.z];
         }
 
-        public TerrainDef TerrainAt(IntVec3 c) => cells[map.CellIndex(c)];
-        public void SetTerrain(IntVec3 c, TerrainDef def) => cells[map.CellIndex(c)] = def;
+        protected T this[IntVec3 c]
+        {
+            get => cells[map.CellIndex(c)];
+            set => cells[map.CellIndex(c)] = value;
+        }
     }
 
-    public class RoofGrid
+    public class TerrainGrid : CellGrid<TerrainDef>
     {
-        internal RoofDef[] cells;
-        private readonly Map map;
+        public TerrainGrid(Map map) : base(map) { }
 
-        public RoofGrid(Map map)
-        {
-            this.map = map;
-            cells = new RoofDef[map.Size.x * map.Size.z];
-        }
+        public TerrainDef TerrainAt(IntVec3 c) => this[c];
+        public void SetTerrain(IntVec3 c, TerrainDef def) => this[c] = def;
+    }
 
-        public RoofDef RoofAt(IntVec3 c) => cells[map.CellIndex(c)];
-        public void SetRoof(IntVec3 c, RoofDef def) => cells[map.CellIndex(c)] = def;
+    public class RoofGrid : CellGrid<RoofDef>
+    {
+        public RoofGrid(Map map) : base(map) { }
+
+        public RoofDef RoofAt(IntVec3 c) => this[c];
+        public void SetRoof(IntVec3 c, RoofDef def) => this[c] = def;
     }
 
     public class MapPawns
