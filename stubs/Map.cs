@@ -20,7 +20,6 @@ namespace Verse
         }
 
         public int DistanceToSquared(IntVec3 other) => (x - other.x) * (x - other.x) + (z - other.z) * (z - other.z);
-        public override string ToString() => $"({x}, {z})";
     }
 
     public struct Rot4

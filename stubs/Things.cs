@@ -17,7 +17,6 @@ namespace Verse
         public int stackCount = 1;
         public IntVec3 Position;
         public Map Map;
-        public bool Destroyed;
 
         public virtual void SpawnSetup(Map map, bool respawningAfterLoad) { }
 
@@ -29,7 +28,6 @@ namespace Verse
                 Position.GetThingList(Map).Remove(this);
                 Map = null;
             }
-            Destroyed = true;
         }
 
         public virtual void ExposeData()
@@ -187,7 +185,6 @@ namespace RimWorld
         private float fuel;
 
         public CompProperties_Refuelable Props => (CompProperties_Refuelable)props;
-        public float Fuel => fuel;
         public bool HasFuel => fuel > 0f;
 
         public void Refuel(float amount) => fuel = Math.Min(fuel + amount, Props.fuelCapacity);
