@@ -288,19 +288,19 @@ namespace OceanMod
 
                 // Example: a 250x250 map has 62500 cells, so coral gets 375 centers, pearl 125,
                 // and crystal 93 after truncating 93.75.
-                int totalCells = (int)(map.Size.x * map.Size.z * rate);
+                int clusterCount = (int)(map.Size.x * map.Size.z * rate);
                 // Each center makes this many placement attempts: 5 for coral and 3 for the other
                 // ores.
-                int patchCount = name == "MineableCoralOre" ? 5 : 3;
+                int attemptsPerCluster = name == "MineableCoralOre" ? 5 : 3;
 
-                for (int i = 0; i < totalCells; i++)
+                for (int i = 0; i < clusterCount; i++)
                 {
                     // Centers stay at least 20 cells from each edge, since the upper bound is
                     // exclusive; this range needs each map axis to be at least 40 cells.
                     int baseX = rand.Next(20, map.Size.x - 20);
                     int baseZ = rand.Next(20, map.Size.z - 20);
 
-                    for (int p = 0; p < patchCount; p++)
+                    for (int p = 0; p < attemptsPerCluster; p++)
                     {
                         // Offsets range from -2 to 2, so a cluster fits in a 5x5 square; attempts
                         // that land on the same cell are skipped by the existing-ore check.
@@ -781,9 +781,9 @@ namespace OceanMod
                     System.Random rng = new System.Random(pawn.thingIDNumber + tickCounter);
                     if (rng.NextDouble() < 0.05) // 5% 확률로 감압병 발생
                     {
-                        Hediff existing = HediffMaker.MakeHediff(decompressionDef, pawn);
-                        existing.Severity = 0.30f + (float)(rng.NextDouble() * 0.30);
-                        pawn.health.AddHediff(existing);
+                        Hediff sickness = HediffMaker.MakeHediff(decompressionDef, pawn);
+                        sickness.Severity = 0.30f + (float)(rng.NextDouble() * 0.30);
+                        pawn.health.AddHediff(sickness);
                     }
                 }
             }
