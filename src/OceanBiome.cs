@@ -19,7 +19,7 @@ using UnityEngine;
 namespace OceanMod
 {
     // ─────────────────────────────────────────────
-    // 1. Fish Farm Component
+    // Fish Farm Component
     // ─────────────────────────────────────────────
     public class CompProperties_FishFarm : CompProperties
     {
@@ -134,7 +134,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 2. PlaceWorker - Ocean Only
+    // PlaceWorker - Ocean Only
     // ─────────────────────────────────────────────
     public class PlaceWorker_OceanOnly : PlaceWorker
     {
@@ -151,7 +151,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 3. GenSteps - Ocean Terrain & Rocks
+    // GenSteps - Ocean Terrain & Rocks
     // ─────────────────────────────────────────────
     // 가장자리 가까이는 물, 안쪽은 모래/자갈을 배치함
     public class GenStep_OceanTerrain : GenStep
@@ -328,7 +328,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 4. BiomeWorker - Ocean Floor
+    // BiomeWorker - Ocean Floor
     // ─────────────────────────────────────────────
     public class BiomeWorker_OceanFloor : BiomeWorker
     {
@@ -345,7 +345,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 5. Ocean Portal Component
+    // Ocean Portal Component
     // ─────────────────────────────────────────────
     public class CompProperties_OceanPortal : CompProperties
     {
@@ -531,7 +531,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 6. Ocean Hazards (Suffocation, Pressure, etc)
+    // Ocean Hazards (Suffocation, Pressure, etc)
     // ─────────────────────────────────────────────
     public class OceanHazardMapComponent : MapComponent
     {
@@ -840,7 +840,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 7. Static Initialization & Patching
+    // Static Initialization & Patching
     // ─────────────────────────────────────────────
     [StaticConstructorOnStartup]
     public static class OceanModInit
@@ -917,7 +917,7 @@ namespace OceanMod
     }
 
     // ─────────────────────────────────────────────
-    // 8. GameComponent - Global Initialization
+    // GameComponent - Global Initialization
     // ─────────────────────────────────────────────
     public class OceanGameComponent : GameComponent
     {
