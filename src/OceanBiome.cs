@@ -721,7 +721,7 @@ namespace OceanMod
                     else
                     {
                         existing.Severity += 0.003f;
-                       }
+                    }
                 }
             }
 
